@@ -17,7 +17,7 @@ namespace Calbedor.Cydevio.PumpControl
 			ChannelNumber = -1;
 			Command = string.Empty;
 			OriginalMessageText = string.Empty;
-			RequestType = Enumerators.RequestType.None;
+			RequestType = Comm.Enumerators.RequestType.None;
 			Text = string.Empty;
 		}
 
@@ -127,7 +127,7 @@ namespace Calbedor.Cydevio.PumpControl
 		/// <summary>
 		/// The request type that can be associated to this message.
 		/// </summary>
-		public Enumerators.RequestType RequestType { get; set; }
+		public Comm.Enumerators.RequestType RequestType { get; set; }
 		
 		/// <summary>
 		/// The message to be sent to the pump, not including the channel, command, or CR or LF.

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
-using Calbedor.Cydevio.PumpControl.Comm.Enumerators;
-using Calbedor.Cydevio.PumpControl.Enumerators;
+using static Calbedor.Cydevio.PumpControl.Comm.Enumerators;
+using static Calbedor.Cydevio.PumpControl.Enumerators;
 using Calbedor.Cydevio.PumpControl.Utility;
 using System.Timers;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Text;
-using Calbedor.Cydevio.PumpControl.Enumerators;
+using static Calbedor.Cydevio.PumpControl.Comm.Enumerators;
 using Calbedor.Cydevio.PumpControl.CalbedorEventArgs;
 using Calbedor.Cydevio.PumpControl.Utility;
 
@@ -345,6 +345,31 @@ namespace Calbedor.Cydevio.PumpControl.Comm
             }
             GC.KeepAlive(outgoing);
             GC.KeepAlive(port);
+            // Mono never raises SerialPort.DataReceived, so there a background reader hands the
+            // waiting bytes to PortDataReceived.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                new System.Threading.Thread(ReadOnMono) { IsBackground = true }.Start();
+            }
+        }
+
+        private void ReadOnMono()
+        {
+            try
+            {
+                while (!disposed)
+                {
+                    System.Threading.Thread.Sleep(20);
+                    if (port.BytesToRead > 0)
+                    {
+                        PortDataReceived(port, null);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // The port was closed or disposed; the reader ends with it.
+            }
         }
 
         public void SendMessage(string text)

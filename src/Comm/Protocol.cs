@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.IO.Ports;
-using Calbedor.Cydevio.PumpControl.Enumerators;
+using static Calbedor.Cydevio.PumpControl.Enumerators;
 
 namespace Calbedor.Cydevio.PumpControl.Comm
 {

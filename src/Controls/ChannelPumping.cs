@@ -489,7 +489,7 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 
                 // When RPM is picked while the channel is in flow-rate mode, an "L" message is
                 // sent for this channel.
-                if (this.Channel.FlowRateUnits == Enumerators.FlowRateUnits.rpm && this.Channel.Mode == Enumerators.OperatingMode.FlowRateMode)
+                if (this.Channel.FlowRateUnits == Enumerators.FlowRateUnits.RPM && this.Channel.Mode == Enumerators.OperatingMode.FlowRateMode)
                 {
                     //If the selected flow rate unit is RPM we do not want to use "Flow Rate" Mode
                     Channel.SendMessage(new Message(string.Empty, Channel.Number, "L"));
@@ -890,7 +890,9 @@ namespace Calbedor.Cydevio.PumpControl.Controls
         /// <param name="e"></param>
         private void StartChannelClick(object sender, EventArgs e)
         {
-            this.Channel.StartStop(!this.Channel.Started);
+            // A run starts only when the entries its mode uses are valid.
+            if (this.Channel.Started || this.ValidateInputs())
+                this.Channel.StartStop(!this.Channel.Started);
         }
 
         /// <summary>

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Calbedor.Cydevio.PumpControl.Data;
-using Calbedor.Cydevio.PumpControl.Communication;
 using Calbedor.Cydevio.PumpControl.CalbedorEventArgs;
 using System.Threading;
 

@@ -337,11 +337,11 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 		/// <returns>True if the name is unique, false otherwise.</returns>
 		private bool IsPumpNameUnique(string pumpName)
 		{
-			// The list includes this pump, so entering its current name unchanged counts as a
-			// duplicate and shows the error. The comparison is exact and case-sensitive.
+			// Only the other pumps count, so this pump may keep its own name. The comparison is
+			// exact and case-sensitive.
 			foreach (PumpDisplay currentPumpDisplay in PumpDisplay.Parent.Pumps)
 			{
-				if (pumpName == currentPumpDisplay.Pump.Name)
+				if (currentPumpDisplay != PumpDisplay && pumpName == currentPumpDisplay.Pump.Name)
 				{
 					return false;
 				}	

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using Calbedor.Cydevio.PumpControl.Comm;
-using Calbedor.Cydevio.PumpControl.Enumerators;
+using static Calbedor.Cydevio.PumpControl.Enumerators;
 using Calbedor.Cydevio.PumpControl.Utility;
 
 namespace Calbedor.Cydevio.PumpControl.Controls

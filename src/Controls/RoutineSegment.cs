@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Calbedor.Cydevio.PumpControl.Enumerators;
+using static Calbedor.Cydevio.PumpControl.Enumerators;
 using Calbedor.Cydevio.PumpControl.Exceptions;
 using System.Drawing;
 using System.Globalization;

@@ -1,7 +1,7 @@
 using System;
 using Calbedor.Cydevio.PumpControl.Comm;
-using Calbedor.Cydevio.PumpControl.Comm.Enumerators;
-using Calbedor.Cydevio.PumpControl.Enumerators;
+using static Calbedor.Cydevio.PumpControl.Comm.Enumerators;
+using static Calbedor.Cydevio.PumpControl.Enumerators;
 using Calbedor.Cydevio.PumpControl.CalbedorEventArgs;
 
 namespace Calbedor.Cydevio.PumpControl.Managers

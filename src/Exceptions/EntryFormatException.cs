@@ -1,0 +1,8 @@
+using System;
+
+namespace Calbedor.Cydevio.PumpControl.Exceptions
+{
+	public class EntryFormatException : Exception
+	{
+	}
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Calbedor.Cydevio.PumpControl.Tests
+{
+	/// <summary>
+	/// Runs stubs/pump.py on a pseudo-terminal for one test; the test process needs the
+	/// ptyserial.so shim in LD_PRELOAD, as the README's test command sets it.
+	/// </summary>
+	internal sealed class PumpStandIn : IDisposable
+	{
+		private readonly Process process;
+
+		public PumpStandIn(int channels = 4)
+		{
+			PortName = Path.Combine(Path.GetTempPath(), "pump-test-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(RepositoryRoot, "stubs", "pump.py") + "\" " + PortName + " --channels " + channels)
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true
+			});
+			string line = process.StandardOutput.ReadLine();
+			Assert.StartsWith("ready", line);
+		}
+
+		public string PortName { get; private set; }
+
+		public static string RepositoryRoot
+		{
+			get
+			{
+				string directory = AppDomain.CurrentDomain.BaseDirectory;
+				while (!File.Exists(Path.Combine(directory, "stubs", "pump.py")))
+				{
+					directory = Path.GetDirectoryName(directory.TrimEnd(Path.DirectorySeparatorChar));
+				}
+				return directory;
+			}
+		}
+
+		/// <summary>
+		/// Waits up to the timeout for the condition, letting queued UI work run meanwhile.
+		/// </summary>
+		public static bool WaitFor(Func<bool> condition, int milliseconds = 5000)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (watch.ElapsedMilliseconds > milliseconds)
+				{
+					return false;
+				}
+				System.Windows.Forms.Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			return true;
+		}
+
+		public void Dispose()
+		{
+			if (!process.HasExited)
+			{
+				process.Kill();
+			}
+			process.WaitForExit();
+		}
+	}
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using Calbedor.Cydevio.PumpControl.Exceptions;
+using Xunit;
+
+namespace Calbedor.Cydevio.PumpControl.Tests
+{
+	public class PumpingTests
+	{
+		[Fact]
+		public void ARunSendsTheSettingsReadsTheStatusAndEndsStopped()
+		{
+			using (PumpStandIn standIn = new PumpStandIn(2))
+			using (Pump pump = new Pump("Pump 1", new Port(standIn.PortName, 1)))
+			{
+				Channel channel = pump.Channels[0];
+				List<string> status = new List<string>();
+				channel.PumpingManager.Status += (sender, e) => { lock (status) status.Add(e.Data); };
+				channel.Mode = Enumerators.OperatingMode.TimeMode;
+				channel.FlowRateUnits = Enumerators.FlowRateUnits.ml_min;
+				channel.FlowRate = 10;
+				channel.RunTime = 1.5;
+
+				channel.StartStop(true);
+
+				Assert.True(channel.Started);
+				Assert.True(PumpStandIn.WaitFor(() => { lock (status) return status.Exists(s => s.StartsWith("^U1|A|")); }));
+				Assert.True(PumpStandIn.WaitFor(() => !channel.Started));
+				Assert.Contains("^X1", status);
+
+				channel.RunTime = 0;
+				channel.Mode = Enumerators.OperatingMode.Disabled;
+				channel.GetChannelConfigurationFromPump();
+				Assert.True(PumpStandIn.WaitFor(() => channel.RunTime == 1.5 && channel.TotalTime > 0));
+				Assert.Equal(Enumerators.OperatingMode.TimeMode, channel.Mode);
+				Assert.Equal(10, channel.FlowRate, 3);
+			}
+		}
+
+		[Fact]
+		public void ARateBeyondTheChannelStopsItAndReportsTheChannel()
+		{
+			using (PumpStandIn standIn = new PumpStandIn(2))
+			using (Pump pump = new Pump("Pump 1", new Port(standIn.PortName, 1)))
+			{
+				Exception error = null;
+				pump.Error += e => error = e;
+				Channel channel = pump.Channels[1];
+				channel.Mode = Enumerators.OperatingMode.FlowRateMode;
+				channel.FlowRate = 5;
+				channel.StartStop(true);
+
+				channel.SetFlowRate(500);
+
+				Assert.True(PumpStandIn.WaitFor(() => error != null));
+				ExceedCapabilitiesException exceed = Assert.IsType<ExceedCapabilitiesException>(error);
+				Assert.Equal(2, exceed.ChannelNumber);
+				Assert.Same(channel, exceed.Channel);
+				Assert.True(channel.ExceedError);
+				Assert.False(channel.Started);
+			}
+		}
+
+		[Theory]
+		[InlineData("^X1", true)]
+		[InlineData("^U1|C|0|0|0", true)]
+		[InlineData("^U1|A|25|0|1", false)]
+		[InlineData("^U1|B|25|0|1", false)]
+		public void TheStatusTellsWhenARunHasFinished(string status, bool finished)
+		{
+			Channel channel = new Channel(1, new Pump("Pump 1"));
+
+			Assert.Equal(finished, channel.HasChannelFinished(status));
+			Assert.Equal(status.Contains("|B|"), channel.IsChannelPaused(status.Length > 4 ? status.Substring(4, 1) : ""));
+		}
+	}
+}
