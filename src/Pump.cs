@@ -438,9 +438,9 @@ namespace Calbedor.Cydevio.PumpControl
         public void SendUpdate(string filePath)
         {
             string appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            if (!appPath.EndsWith("\\"))
+            if (!appPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                appPath += "\\";
+                appPath += Path.DirectorySeparatorChar;
             }
 
             //Extract Port Number from Port Name

@@ -61,6 +61,28 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 			return true;
 		}
 
+		/// <summary>
+		/// Closes each message box shortly after it opens and keeps its caption; the timer runs in
+		/// the message box's own loop on this thread.
+		/// </summary>
+		public static System.Windows.Forms.Timer DismissMessageBoxes(System.Collections.Generic.List<string> captions)
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+			timer.Tick += delegate
+			{
+				foreach (System.Windows.Forms.Form form in System.Linq.Enumerable.ToList(System.Linq.Enumerable.OfType<System.Windows.Forms.Form>(System.Windows.Forms.Application.OpenForms)))
+				{
+					if (form.GetType().Name.Contains("MessageBox"))
+					{
+						captions.Add(form.Text);
+						form.Close();
+					}
+				}
+			};
+			timer.Start();
+			return timer;
+		}
+
 		public void Dispose()
 		{
 			if (!process.HasExited)

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Calbedor.Cydevio.PumpControl.Controls;
 using Calbedor.Cydevio.PumpControl.Exceptions;
 using Xunit;
 
@@ -58,6 +62,41 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				Assert.Same(channel, exceed.Channel);
 				Assert.True(channel.ExceedError);
 				Assert.False(channel.Started);
+			}
+		}
+
+		[Fact]
+		public void TheScreenStartsARunOnlyWithValidEntries()
+		{
+			List<string> messages = new List<string>();
+			using (PumpStandIn standIn = new PumpStandIn(1))
+			using (PumpStandIn.DismissMessageBoxes(messages))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				ChannelPumping control = (ChannelPumping)form.Pumps[0].PumpingScreen.ChannelControls.Single();
+				Func<string, Control> field = name => (Control)typeof(ChannelPumping).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+				MethodInfo startClick = typeof(ChannelPumping).GetMethod("StartChannelClick", BindingFlags.NonPublic | BindingFlags.Instance);
+				((ComboBox)field("operationMode")).SelectedIndex = (int)Enumerators.OperatingMode.TimeMode;
+				field("flowRateEntry").Text = "5";
+
+				field("runTimeEntry").Text = "0.05";
+				startClick.Invoke(control, new object[] { null, EventArgs.Empty });
+				Assert.True(PumpStandIn.WaitFor(() => messages.Count == 1));
+				Assert.False(control.Channel.Started);
+
+				field("runTimeEntry").Text = "abc";
+				startClick.Invoke(control, new object[] { null, EventArgs.Empty });
+				Assert.True(PumpStandIn.WaitFor(() => messages.Count == 2));
+				Assert.False(control.Channel.Started);
+
+				field("runTimeEntry").Text = "1";
+				typeof(ChannelPumping).GetMethod("runTimeEntry_Leave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { null, EventArgs.Empty });
+				startClick.Invoke(control, new object[] { null, EventArgs.Empty });
+				Assert.True(control.Channel.Started);
+				Assert.Equal(Enumerators.OperatingMode.TimeMode, control.Channel.Mode);
+				Assert.True(PumpStandIn.WaitFor(() => !control.Channel.Started));
+				Assert.Equal(2, messages.Count);
+				form.Close();
 			}
 		}
 

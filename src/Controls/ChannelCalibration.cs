@@ -93,16 +93,19 @@ namespace Calbedor.Cydevio.PumpControl.Controls
             this.titlePanel.Controls.Add(this.title);
             this.titlePanel.Dock = DockStyle.Top;
             this.titlePanel.Name = "titlePanel";
-            this.titlePanel.Size = new Size(240, 30);
+            this.titlePanel.Size = new Size(240, 32);
             // 
             // title
             // 
             this.title.AutoEllipsis = true;
-            this.title.AutoSize = true;
             this.title.BackColor = Color.LightSteelBlue;
-            this.title.Location = new Point(5, 8);
+            this.title.Dock = DockStyle.Left;
+            this.title.Font = new Font("Microsoft Sans Serif", 11.25F);
             this.title.MaximumSize = new Size(200, 0);
             this.title.Name = "title";
+            this.title.Padding = new Padding(5, 0, 0, 0);
+            this.title.Size = new Size(200, 32);
+            this.title.TextAlign = ContentAlignment.MiddleLeft;
             // 
             // calibrationPanel
             // 
@@ -251,7 +254,6 @@ namespace Calbedor.Cydevio.PumpControl.Controls
             this.Name = "ChannelCalibration";
             this.Size = new Size(240, 400);
             this.titlePanel.ResumeLayout(false);
-            this.titlePanel.PerformLayout();
             this.tableLayoutPanel.ResumeLayout(false);
             this.tableLayoutPanel.PerformLayout();
             this.calibrationPanel.ResumeLayout(false);

@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Calbedor.Cydevio.PumpControl.Controls;
+using Calbedor.Cydevio.PumpControl.Exceptions;
+using Xunit;
+
+namespace Calbedor.Cydevio.PumpControl.Tests
+{
+	public class CalibrationTests
+	{
+		private static void Enter(ChannelCalibration control, string field, string text)
+		{
+			((TextBox)typeof(ChannelCalibration).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control)).Text = text;
+		}
+
+		private static void Click(ChannelCalibration control, string handler)
+		{
+			typeof(ChannelCalibration).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { control, EventArgs.Empty });
+		}
+
+		[Fact]
+		public void ACalibrationRunsAndTheMeasuredVolumeRestartsTheClock()
+		{
+			System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
+			using (PumpStandIn standIn = new PumpStandIn(2))
+			using (PumpStandIn.DismissMessageBoxes(messages))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				ChannelCalibration control = (ChannelCalibration)form.Pumps[0].CalibrationScreen.ChannelControls.First();
+				Channel channel = control.Channel;
+				Exception error = null;
+				control.CalibrationError += (number, e) => error = e;
+				bool sawCalibrating = false;
+				channel.CalibrationManager.Status += (sender, e) => sawCalibrating |= e.Data.StartsWith("^U1|D|");
+				channel.SendMessage(new Message(channel.Number, "xX"));
+				Assert.True(PumpStandIn.WaitFor(() => channel.TimeSinceLastCalibration != "000:00:00"));
+
+				Enter(control, "targetVolumeEntry", "1");
+				Enter(control, "calibrationTimeEntry", "2");
+				Click(control, "StartCalibrationClick");
+
+				Assert.True(channel.CalibrationRunning);
+				Assert.True(PumpStandIn.WaitFor(() => !channel.CalibrationRunning));
+				Assert.True(sawCalibrating);
+				Enter(control, "measuredVolumeEntry", "0.9");
+				Click(control, "ApplyClick");
+				Assert.True(PumpStandIn.WaitFor(() => channel.TimeSinceLastCalibration == "000:00:00"));
+				Assert.Null(error);
+
+				Enter(control, "targetVolumeEntry", "");
+				Click(control, "StartCalibrationClick");
+				Assert.IsType<UIValidationException>(error);
+				Assert.False(channel.CalibrationRunning);
+				Assert.True(PumpStandIn.WaitFor(() => messages.Count == 1));
+				form.Close();
+			}
+		}
+	}
+}

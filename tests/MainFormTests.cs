@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Calbedor.Cydevio.PumpControl.Controls;
+using Xunit;
+
+namespace Calbedor.Cydevio.PumpControl.Tests
+{
+	public class MainFormTests
+	{
+		private static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
+		private static object Call(object owner, string name, params object[] arguments)
+		{
+			return owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, arguments);
+		}
+
+		[Fact]
+		public void TheProgramStartsWithOnePumpPerPort()
+		{
+			using (PumpStandIn first = new PumpStandIn(4))
+			using (PumpStandIn second = new PumpStandIn(2))
+			using (MainForm form = new MainForm(new[] { first.PortName, second.PortName }))
+			{
+				Assert.Equal(new[] { "Pump 1", "Pump 2" }, form.Pumps.Select(p => p.Pump.Name));
+				Assert.Equal(new[] { 4, 2 }, form.Pumps.Select(p => p.Pump.Channels.Count));
+				Assert.Equal(form.Pumps.Select(p => p.Pump), RoutineManager.Instance.Pumps);
+				Assert.Equal(4, form.Pumps[0].HomeScreen.ChannelControls.Count());
+
+				// A pump may keep its own name but not take another pump's.
+				PumpGlobalSettings settings = (PumpGlobalSettings)Field(form.Pumps[1].GlobalSettingsScreen, "settings");
+				Assert.False((bool)Call(settings, "IsPumpNameUnique", "Pump 1"));
+				Assert.True((bool)Call(settings, "IsPumpNameUnique", "Pump 2"));
+				form.Close();
+			}
+		}
+
+		[Fact]
+		public void AConfigurationFileBringsBackTheSettingsAndSendsThem()
+		{
+			string file = Path.GetTempFileName();
+			using (PumpStandIn standIn = new PumpStandIn(2))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				PumpDisplay pumpDisplay = form.Pumps[0];
+				Channel channel = pumpDisplay.Pump.Channels[1];
+				channel.Name = "Left";
+				channel.RollerCount = 5;
+				channel.Mode = Enumerators.OperatingMode.VolumeMode;
+				channel.Volume = 2.5;
+				PumpConfiguration saved = new PumpConfiguration { Pump = pumpDisplay.Save() };
+				Assert.True(saved.Serialize(file));
+
+				PumpConfiguration loaded = new PumpConfiguration().Deserialize(file);
+				pumpDisplay.Load(loaded.Pump);
+
+				Channel reloaded = pumpDisplay.Pump.Channels[1];
+				Assert.NotSame(channel, reloaded);
+				Assert.Equal("Left", reloaded.Name);
+				reloaded.RollerCount = 0;
+				reloaded.Volume = 0;
+				reloaded.GetChannelConfigurationFromPump();
+				Assert.True(PumpStandIn.WaitFor(() => reloaded.RollerCount == 5 && reloaded.Volume == 2.5));
+				Assert.Equal(Enumerators.OperatingMode.VolumeMode, reloaded.Mode);
+				Assert.Same(reloaded, pumpDisplay.HomeScreen.ChannelControls.ElementAt(1).Channel);
+
+				Assert.ThrowsAny<InvalidOperationException>(() => new PumpConfiguration().Deserialize(PumpStandIn.RepositoryRoot + "/src/PumpControl.csproj"));
+				form.Close();
+			}
+		}
+	}
+}

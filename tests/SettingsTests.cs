@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Calbedor.Cydevio.PumpControl.Controls;
+using Xunit;
+
+namespace Calbedor.Cydevio.PumpControl.Tests
+{
+	public class SettingsTests
+	{
+		private static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
+		private static void Call(object owner, string name, params object[] arguments)
+		{
+			owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, arguments);
+		}
+
+		[Fact]
+		public void ARenamedChannelIsRetitledOnEveryScreen()
+		{
+			using (PumpStandIn standIn = new PumpStandIn(2))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				PumpDisplay pumpDisplay = form.Pumps[0];
+				pumpDisplay.LoadScreens();
+				PumpGlobalSettings settings = (PumpGlobalSettings)Field(pumpDisplay.GlobalSettingsScreen, "settings");
+				ChannelSettings row = (ChannelSettings)((TableLayoutPanel)Field(settings, "channelLayout")).GetControlFromPosition(0, 1);
+
+				((TextBox)Field(row, "nameEntry")).Text = "Right";
+				Call(row, "SaveName");
+
+				Assert.Equal("Right", pumpDisplay.Pump.Channels[1].Name);
+				foreach (Calbedor.Cydevio.PumpControl.Controls.Screen screen in new[] { pumpDisplay.HomeScreen, pumpDisplay.PumpingScreen, pumpDisplay.CalibrationScreen })
+				{
+					Assert.Equal("Right", screen.ChannelControls.ElementAt(1).TitleText);
+				}
+				form.Close();
+			}
+		}
+
+		[Fact]
+		public void TheFactoryScreenChangesTheChannelCountKeepingRollerCounts()
+		{
+			List<string> messages = new List<string>();
+			using (PumpStandIn standIn = new PumpStandIn(4))
+			using (PumpStandIn.DismissMessageBoxes(messages))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				PumpDisplay pumpDisplay = form.Pumps[0];
+				Pump pump = pumpDisplay.Pump;
+				pump.SendMessage(new Message("0005", 2, "xB"));
+				pump.Channels[1].GetChannelConfigurationFromPump();
+				Assert.True(PumpStandIn.WaitFor(() => pump.Channels[1].RollerCount == 5));
+				Call(form, "FactoryServiceClick", null, EventArgs.Empty);
+				FactoryService factory = (FactoryService)((Control)Field(pumpDisplay.FactoryServiceScreen, "panel")).Controls[0];
+				Call(factory, "SetUp");
+				Call(factory, "LoadDisplay");
+				TableLayoutPanel rollers = (TableLayoutPanel)Field(factory, "rollerLayout");
+				Assert.Equal(4, rollers.Controls.Count);
+
+				((ComboBox)Field(factory, "channels")).SelectedIndex = 2;
+
+				Assert.Equal(3, pump.Channels.Count);
+				Assert.Equal(new[] { 8, 5, 8 }, Enumerable.Range(0, 3).Select(i => ((ChannelRollers)rollers.GetControlFromPosition(0, i)).RollerCount));
+				((ChannelRollers)rollers.GetControlFromPosition(0, 2)).RollerCount = 6;
+				Call(factory, "SaveClick", null, EventArgs.Empty);
+
+				Assert.Equal(3, pumpDisplay.HomeScreen.ChannelControls.Count());
+				pump.ChannelCount = 0;
+				pump.Channels[2].RollerCount = 0;
+				pump.QueryCommunicationInfo();
+				Assert.True(PumpStandIn.WaitFor(() => pump.ChannelCount == 3 && pump.Channels[2].RollerCount == 6));
+				Assert.Empty(messages);
+				form.Close();
+			}
+		}
+	}
+}
