@@ -183,7 +183,23 @@ namespace Calbedor.Cydevio.PumpControl
 			tabs.SelectedTab = factoryPage;
 		}
 
+		/// <summary>
+		/// The routine window is WPF, which fails to load where WPF is missing; that shows as an
+		/// error instead of ending the program.
+		/// </summary>
 		private void RoutineClick(object sender, EventArgs e)
+		{
+			try
+			{
+				ShowRoutineWindow();
+			}
+			catch (Exception ex)
+			{
+				HandleException(ex, -1);
+			}
+		}
+
+		private static void ShowRoutineWindow()
 		{
 			new RoutineWindow().Show();
 		}
