@@ -139,19 +139,22 @@ namespace Calbedor.Cydevio.PumpControl
 			}
 		}
 
+		/// <summary>
+		/// The screens are saved before the dialog takes the focus from a value still being typed.
+		/// </summary>
 		private void SaveConfigurationClick(object sender, EventArgs e)
 		{
 			using (SaveFileDialog dialog = new SaveFileDialog())
 			{
 				dialog.Filter = ConfigurationFilter;
-				if (dialog.ShowDialog(this) != DialogResult.OK)
-				{
-					return;
-				}
 				try
 				{
 					PumpConfiguration configuration = new PumpConfiguration();
 					configuration.Pump = selectedPump.Save();
+					if (dialog.ShowDialog(this) != DialogResult.OK)
+					{
+						return;
+					}
 					configuration.Serialize(dialog.FileName);
 					statusLabel.Text = dialog.FileName;
 				}

@@ -41,6 +41,29 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 		}
 
 		[Fact]
+		public void SavingKeepsAValueStillBeingTyped()
+		{
+			using (PumpStandIn standIn = new PumpStandIn(1))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				form.Show();
+				((TabControl)form.Controls.OfType<TabControl>().Single()).SelectedIndex = 1;
+				Application.DoEvents();
+				ChannelPumping control = (ChannelPumping)form.Pumps[0].PumpingScreen.ChannelControls.Single();
+				TextBox flowRate = (TextBox)Field(control, "flowRateEntry");
+				flowRate.Focus();
+				Application.DoEvents();
+				Assert.True(flowRate.Focused);
+				flowRate.Text = "12.5";
+
+				PumpConfigurationData saved = form.Pumps[0].Save();
+
+				Assert.Equal(12.5, saved.Channels[0].FlowRate);
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void AConfigurationFileBringsBackTheSettingsAndSendsThem()
 		{
 			string file = Path.GetTempFileName();

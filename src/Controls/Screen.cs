@@ -102,7 +102,7 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 		{
 			if (ContainsFocus)
 			{
-				ActiveControl = null;
+				Focus();
 			}
 		}
 
