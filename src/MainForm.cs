@@ -103,7 +103,7 @@ namespace Calbedor.Cydevio.PumpControl
 			}
 			else
 			{
-				message += string.Format(ResourceManager.GetString("ExceptionOccurred"), e.GetType().ToString()) + "\n" + FormatException(e);
+				message += string.Format(ResourceManager.GetString("ExceptionOccurred"), e.GetType().ToString()) + "\n" + RoutineSegment.FormatException(e);
 				caption = ResourceManager.GetString("OperationExceptionCaption");
 			}
 
@@ -271,28 +271,6 @@ namespace Calbedor.Cydevio.PumpControl
 				return Enumerable.Empty<ChannelDisplay>();
 			}
 			return source.PumpDisplay.HomeScreen.ChannelControls.Where(c => c.Channel.Number == channelNumber);
-		}
-
-		private string FormatException(Exception e)
-		{
-			string message;
-			if (e is CommunicationException)
-			{
-				message = ResourceManager.GetString("CommunicationExceptionOccurred") + "\n";
-			}
-			else if (e is EntryFormatException)
-			{
-				message = ResourceManager.GetString("EntryFormatException") + "\n";
-			}
-			else
-			{
-				message = e.Message + "\n";
-			}
-			if (e.InnerException != null)
-			{
-				message += FormatException(e.InnerException);
-			}
-			return message;
 		}
 
 		/// <summary>

@@ -363,7 +363,7 @@ namespace Calbedor.Cydevio.PumpControl.Controls
         /// </summary>
         /// <param name="e">the original exception</param>
         /// <returns>a formatted string which contains all the exception information</returns>
-        private string FormatException(Exception e)
+        internal static string FormatException(Exception e)
         {
             string message = "";
             if (e is CommunicationException)
@@ -381,7 +381,7 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 
             if (e.InnerException != null)
             {
-                message += this.FormatException(e.InnerException);
+                message += FormatException(e.InnerException);
             }
 
             return message;
