@@ -10,16 +10,6 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 {
 	public class MainFormTests
 	{
-		private static object Field(object owner, string name)
-		{
-			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-		}
-
-		private static object Call(object owner, string name, params object[] arguments)
-		{
-			return owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, arguments);
-		}
-
 		[Fact]
 		public void TheProgramStartsWithOnePumpPerPort()
 		{
@@ -33,9 +23,9 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				Assert.Equal(4, form.Pumps[0].HomeScreen.ChannelControls.Count());
 
 				// A pump may keep its own name but not take another pump's.
-				PumpGlobalSettings settings = (PumpGlobalSettings)Field(form.Pumps[1].GlobalSettingsScreen, "settings");
-				Assert.False((bool)Call(settings, "IsPumpNameUnique", "Pump 1"));
-				Assert.True((bool)Call(settings, "IsPumpNameUnique", "Pump 2"));
+				PumpGlobalSettings settings = (PumpGlobalSettings)PumpStandIn.Field(form.Pumps[1].GlobalSettingsScreen, "settings");
+				Assert.False((bool)PumpStandIn.Call(settings, "IsPumpNameUnique", "Pump 1"));
+				Assert.True((bool)PumpStandIn.Call(settings, "IsPumpNameUnique", "Pump 2"));
 				form.Close();
 			}
 		}
@@ -50,7 +40,7 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				((TabControl)form.Controls.OfType<TabControl>().Single()).SelectedIndex = 1;
 				Application.DoEvents();
 				ChannelPumping control = (ChannelPumping)form.Pumps[0].PumpingScreen.ChannelControls.Single();
-				TextBox flowRate = (TextBox)Field(control, "flowRateEntry");
+				TextBox flowRate = (TextBox)PumpStandIn.Field(control, "flowRateEntry");
 				flowRate.Focus();
 				Application.DoEvents();
 				Assert.True(flowRate.Focused);

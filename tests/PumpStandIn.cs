@@ -83,6 +83,22 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 			return timer;
 		}
 
+		/// <summary>
+		/// Reads a private field of a control, for tests that drive a screen as a user would.
+		/// </summary>
+		public static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+		}
+
+		/// <summary>
+		/// Calls a private method, such as a button's click handler.
+		/// </summary>
+		public static object Call(object owner, string name, params object[] arguments)
+		{
+			return owner.GetType().GetMethod(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(owner, arguments);
+		}
+
 		public void Dispose()
 		{
 			if (!process.HasExited)

@@ -10,16 +10,6 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 {
 	public class SettingsTests
 	{
-		private static object Field(object owner, string name)
-		{
-			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-		}
-
-		private static void Call(object owner, string name, params object[] arguments)
-		{
-			owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, arguments);
-		}
-
 		[Fact]
 		public void ARenamedChannelIsRetitledOnEveryScreen()
 		{
@@ -28,11 +18,11 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 			{
 				PumpDisplay pumpDisplay = form.Pumps[0];
 				pumpDisplay.LoadScreens();
-				PumpGlobalSettings settings = (PumpGlobalSettings)Field(pumpDisplay.GlobalSettingsScreen, "settings");
-				ChannelSettings row = (ChannelSettings)((TableLayoutPanel)Field(settings, "channelLayout")).GetControlFromPosition(0, 1);
+				PumpGlobalSettings settings = (PumpGlobalSettings)PumpStandIn.Field(pumpDisplay.GlobalSettingsScreen, "settings");
+				ChannelSettings row = (ChannelSettings)((TableLayoutPanel)PumpStandIn.Field(settings, "channelLayout")).GetControlFromPosition(0, 1);
 
-				((TextBox)Field(row, "nameEntry")).Text = "Right";
-				Call(row, "SaveName");
+				((TextBox)PumpStandIn.Field(row, "nameEntry")).Text = "Right";
+				PumpStandIn.Call(row, "SaveName");
 
 				Assert.Equal("Right", pumpDisplay.Pump.Channels[1].Name);
 				foreach (Calbedor.Cydevio.PumpControl.Controls.Screen screen in new[] { pumpDisplay.HomeScreen, pumpDisplay.PumpingScreen, pumpDisplay.CalibrationScreen })
@@ -56,19 +46,19 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				pump.SendMessage(new Message("0005", 2, "xB"));
 				pump.Channels[1].GetChannelConfigurationFromPump();
 				Assert.True(PumpStandIn.WaitFor(() => pump.Channels[1].RollerCount == 5));
-				Call(form, "FactoryServiceClick", null, EventArgs.Empty);
-				FactoryService factory = (FactoryService)((Control)Field(pumpDisplay.FactoryServiceScreen, "panel")).Controls[0];
-				Call(factory, "SetUp");
-				Call(factory, "LoadDisplay");
-				TableLayoutPanel rollers = (TableLayoutPanel)Field(factory, "rollerLayout");
+				PumpStandIn.Call(form, "FactoryServiceClick", null, EventArgs.Empty);
+				FactoryService factory = (FactoryService)((Control)PumpStandIn.Field(pumpDisplay.FactoryServiceScreen, "panel")).Controls[0];
+				PumpStandIn.Call(factory, "SetUp");
+				PumpStandIn.Call(factory, "LoadDisplay");
+				TableLayoutPanel rollers = (TableLayoutPanel)PumpStandIn.Field(factory, "rollerLayout");
 				Assert.Equal(4, rollers.Controls.Count);
 
-				((ComboBox)Field(factory, "channels")).SelectedIndex = 2;
+				((ComboBox)PumpStandIn.Field(factory, "channels")).SelectedIndex = 2;
 
 				Assert.Equal(3, pump.Channels.Count);
 				Assert.Equal(new[] { 8, 5, 8 }, Enumerable.Range(0, 3).Select(i => ((ChannelRollers)rollers.GetControlFromPosition(0, i)).RollerCount));
 				((ChannelRollers)rollers.GetControlFromPosition(0, 2)).RollerCount = 6;
-				Call(factory, "SaveClick", null, EventArgs.Empty);
+				PumpStandIn.Call(factory, "SaveClick", null, EventArgs.Empty);
 
 				Assert.Equal(3, pumpDisplay.HomeScreen.ChannelControls.Count());
 				pump.ChannelCount = 0;
