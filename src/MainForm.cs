@@ -62,7 +62,6 @@ namespace Calbedor.Cydevio.PumpControl
 			}
 			RoutineManager.Instance.Pumps = Pumps.Select(p => p.Pump).ToList();
 
-			PlaceScreens();
 			LoadPumpMenu();
 			if (Pumps.Count > 0)
 			{
@@ -173,11 +172,11 @@ namespace Calbedor.Cydevio.PumpControl
 			if (!InFactoryServiceMode)
 			{
 				InFactoryServiceMode = true;
+				tabs.TabPages.Add(factoryPage);
 				foreach (PumpDisplay pumpDisplay in Pumps)
 				{
 					pumpDisplay.CreatePumpControls();
 				}
-				PlaceScreens();
 				if (selectedPump != null)
 				{
 					SelectPump(selectedPump);
@@ -274,34 +273,28 @@ namespace Calbedor.Cydevio.PumpControl
 		}
 
 		/// <summary>
-		/// Puts every pump's screens on their tabs, in place of any screens there before.
+		/// Puts the selected pump's screens on their tabs, in place of the screens there before.
+		/// Only these stay on the tabs: Mono moves a screen's window into its tab's window only
+		/// if the screen is visible when the tab is first shown, so a hidden screen left on a
+		/// shown tab stayed blank when its pump was chosen.
 		/// </summary>
 		private void PlaceScreens()
 		{
-			Place(homePage, p => p.HomeScreen);
-			Place(pumpingPage, p => p.PumpingScreen);
-			Place(calibrationPage, p => p.CalibrationScreen);
-			Place(settingsPage, p => p.GlobalSettingsScreen);
+			Place(homePage, selectedPump.HomeScreen);
+			Place(pumpingPage, selectedPump.PumpingScreen);
+			Place(calibrationPage, selectedPump.CalibrationScreen);
+			Place(settingsPage, selectedPump.GlobalSettingsScreen);
 			if (InFactoryServiceMode)
 			{
-				if (!tabs.TabPages.Contains(factoryPage))
-				{
-					tabs.TabPages.Add(factoryPage);
-				}
-				Place(factoryPage, p => p.FactoryServiceScreen);
+				Place(factoryPage, selectedPump.FactoryServiceScreen);
 			}
 		}
 
-		private void Place(TabPage page, Func<PumpDisplay, Screen> screen)
+		private void Place(TabPage page, Screen screen)
 		{
 			page.Controls.Clear();
-			foreach (PumpDisplay pumpDisplay in Pumps)
-			{
-				Screen current = screen(pumpDisplay);
-				current.Dock = DockStyle.Fill;
-				current.Visible = false;
-				page.Controls.Add(current);
-			}
+			screen.Dock = DockStyle.Fill;
+			page.Controls.Add(screen);
 		}
 
 		private void LoadPumpMenu()
@@ -326,6 +319,7 @@ namespace Calbedor.Cydevio.PumpControl
 				}
 			}
 			selectedPump = pumpDisplay;
+			PlaceScreens();
 			pumpDisplay.Select(true);
 			Text = "Pump Control - " + pumpDisplay.Pump.Name;
 			LoadPumpMenu();

@@ -30,6 +30,37 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 			}
 		}
 
+		/// <summary>
+		/// Each pump chosen in the Pump menu shows its screens on every tab: the screen's window
+		/// lies in the tab's window, where the X server draws it.
+		/// </summary>
+		[Fact]
+		public void ChoosingAPumpShowsItsScreensOnEveryTab()
+		{
+			MethodInfo windowParent = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("GetParent", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
+			using (PumpStandIn first = new PumpStandIn(4))
+			using (PumpStandIn second = new PumpStandIn(2))
+			using (MainForm form = new MainForm(new[] { first.PortName, second.PortName }))
+			{
+				form.Show();
+				TabControl tabs = form.Controls.OfType<TabControl>().Single();
+				ToolStripMenuItem pumpMenu = (ToolStripMenuItem)form.MainMenuStrip.Items[1];
+				foreach (int pump in new[] { 0, 1, 0, 1 })
+				{
+					pumpMenu.DropDownItems[pump].PerformClick();
+					foreach (TabPage page in tabs.TabPages)
+					{
+						tabs.SelectedTab = page;
+						Application.DoEvents();
+						Control shown = page.Controls.Cast<Control>().Single(c => c.Visible);
+						Assert.Equal(form.Pumps[pump].Pump.Channels.Count, ((Calbedor.Cydevio.PumpControl.Controls.Screen)shown).Channels.Count);
+						Assert.Equal(page.Handle, windowParent.Invoke(null, new object[] { shown.Handle, false }));
+					}
+				}
+				form.Close();
+			}
+		}
+
 		[Fact]
 		public void SavingKeepsAValueStillBeingTyped()
 		{
