@@ -117,5 +117,37 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				form.Close();
 			}
 		}
+
+		/// <summary>
+		/// Opening a configuration makes new channels; the Pumping screen shows the loaded mode's
+		/// entries and follows a run of the new channel from start to end.
+		/// </summary>
+		[Fact]
+		public void AfterOpeningAConfigurationThePumpingScreenFollowsTheLoadedChannel()
+		{
+			string file = Path.GetTempFileName();
+			using (PumpStandIn standIn = new PumpStandIn(1))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				form.Show();
+				form.Controls.OfType<TabControl>().Single().SelectedIndex = 1;
+				PumpConfiguration saved = new PumpConfiguration { Pump = form.Pumps[0].Save() };
+				saved.Pump.Channels[0].PumpMode = Enumerators.OperatingMode.TimeMode;
+				saved.Pump.Channels[0].RunTime = 1;
+				saved.Serialize(file);
+
+				form.Pumps[0].Load(new PumpConfiguration().Deserialize(file).Pump);
+				Application.DoEvents();
+
+				ChannelPumping control = (ChannelPumping)form.Pumps[0].PumpingScreen.ChannelControls.Single();
+				Assert.Same(form.Pumps[0].Pump.Channels[0], control.Channel);
+				Assert.True(((Control)PumpStandIn.Field(control, "runTimeEntry")).Visible);
+				Control operationMode = (Control)PumpStandIn.Field(control, "operationMode");
+				PumpStandIn.Call(control, "StartChannelClick", null, EventArgs.Empty);
+				Assert.True(PumpStandIn.WaitFor(() => !operationMode.Enabled));
+				Assert.True(PumpStandIn.WaitFor(() => operationMode.Enabled && !control.Channel.Started));
+				form.Close();
+			}
+		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Calbedor.Cydevio.PumpControl.CalbedorEventArgs;
 
@@ -76,13 +77,15 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 		}
 
 		/// <summary>
-		/// Gives each control its channel again. When the pump's channels have changed in number
-		/// the controls are made anew.
+		/// Gives each control its channel again. When the pump's channels have been made anew, as
+		/// opening a configuration or changing their number does, the controls leave the old
+		/// channels and are made anew, since they subscribe to their channels when made.
 		/// </summary>
 		public virtual void LoadData()
 		{
-			if (panel.Controls.Count != Channels.Count)
+			if (!ChannelControls.Select(c => c.Channel).SequenceEqual(Channels))
 			{
+				UnsubscribeEvents();
 				panel.Controls.Clear();
 				AddControls();
 				return;
