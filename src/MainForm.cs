@@ -165,7 +165,8 @@ namespace Calbedor.Cydevio.PumpControl
 		}
 
 		/// <summary>
-		/// Each pump makes its factory screen; the screens made anew take the old ones' places.
+		/// Each pump makes its factory screen; the screens made anew take the old ones' places,
+		/// and the old ones are released, so that their controls no longer answer the port.
 		/// </summary>
 		private void FactoryServiceClick(object sender, EventArgs e)
 		{
@@ -175,7 +176,12 @@ namespace Calbedor.Cydevio.PumpControl
 				tabs.TabPages.Add(factoryPage);
 				foreach (PumpDisplay pumpDisplay in Pumps)
 				{
+					Screen[] replaced = { pumpDisplay.HomeScreen, pumpDisplay.PumpingScreen, pumpDisplay.ConfigurationScreen, pumpDisplay.CalibrationScreen };
 					pumpDisplay.CreatePumpControls();
+					foreach (Screen screen in replaced)
+					{
+						screen.UnsubscribeEvents();
+					}
 				}
 				if (selectedPump != null)
 				{

@@ -57,5 +57,27 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				form.Close();
 			}
 		}
+
+		/// <summary>
+		/// The screens that View > Factory Service replaces no longer answer the port, so a
+		/// failed calibration command shows one message.
+		/// </summary>
+		[Fact]
+		public void AfterFactoryServiceAFailedCalibrationCommandShowsOneMessage()
+		{
+			System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
+			using (PumpStandIn standIn = new PumpStandIn(1))
+			using (PumpStandIn.DismissMessageBoxes(messages))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				PumpStandIn.Call(form, "FactoryServiceClick", null, EventArgs.Empty);
+
+				form.Pumps[0].Pump.Channels[0].SendMessage(new Message("Q", 1, "xR"));
+
+				Assert.False(PumpStandIn.WaitFor(() => messages.Count > 1, 2000));
+				Assert.Single(messages);
+				form.Close();
+			}
+		}
 	}
 }

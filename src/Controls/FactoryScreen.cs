@@ -20,9 +20,5 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 			factoryService.OperationCompleted += OnOperationCompleted;
 			panel.Controls.Add(factoryService);
 		}
-
-		public override void LoadData()
-		{
-		}
 	}
 }

@@ -271,23 +271,21 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 
 		private void ShowError(Exception e)
 		{
-			string message = e.Message;
-			for (Exception inner = e.InnerException; inner != null; inner = inner.InnerException)
-			{
-				message += "\n" + inner.Message;
-			}
-			MessageBox.Show(this, message, ResourceManager.GetString("OperationExceptionCaption"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			MessageBox.Show(this, RoutineSegment.FormatException(e), ResourceManager.GetString("OperationExceptionCaption"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 		}
 
 		/// <summary>
-		/// The routine goes on when the window closes; only the window's handlers, and the segment
-		/// viewer's, leave the routine manager.
+		/// The window's handlers, and the segment viewer's, leave the routine manager. Then the
+		/// routine stops, as it does when the main window closes, since the window opened again
+		/// makes the routine's rows anew.
 		/// </summary>
 		private void RoutineWindowFormClosed(object sender, FormClosedEventArgs e)
 		{
 			RoutineManager.Instance.CountdownChanged -= CountdownChanged;
 			RoutineManager.Instance.RoutineEnded -= RoutineEnded;
 			RoutineManager.Instance.SegmentChanged -= segmentViewer.SegmentChangedHandler;
+			RoutineManager.Instance.Stop();
+			RoutineManager.Instance.RunState = RunState.Stopped;
 		}
 
 		private void InitializeComponent()
