@@ -275,17 +275,21 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 		}
 
 		/// <summary>
-		/// The window's handlers, and the segment viewer's, leave the routine manager. Then the
-		/// routine stops, as it does when the main window closes, since the window opened again
-		/// makes the routine's rows anew.
+		/// The window's handlers, and the segment viewer's, leave the routine manager. Then a
+		/// running or paused routine stops, as it does when the main window closes, since the
+		/// window opened again makes the routine's rows anew; with no routine running, channels
+		/// started from the other screens go on.
 		/// </summary>
 		private void RoutineWindowFormClosed(object sender, FormClosedEventArgs e)
 		{
 			RoutineManager.Instance.CountdownChanged -= CountdownChanged;
 			RoutineManager.Instance.RoutineEnded -= RoutineEnded;
 			RoutineManager.Instance.SegmentChanged -= segmentViewer.SegmentChangedHandler;
-			RoutineManager.Instance.Stop();
-			RoutineManager.Instance.RunState = RunState.Stopped;
+			if (RoutineManager.Instance.RunState != RunState.Stopped)
+			{
+				RoutineManager.Instance.Stop();
+				RoutineManager.Instance.RunState = RunState.Stopped;
+			}
 		}
 
 		private void InitializeComponent()
