@@ -37,12 +37,13 @@ namespace Calbedor.Cydevio.PumpControl
 		/// <param name="message">The message to copy.</param>
 		public Message(Message message) : this()
 		{
-			// The copy takes the source's trimmed text, channel, original text and request type.
+			// The copy takes the source's trimmed text, channel, original text, request type and
+			// command.
 			this.Text = (message.Text ?? "").Trim();
 			this.ChannelNumber = message.ChannelNumber;
 			this.OriginalMessageText = message.OriginalMessageText;
 			this.RequestType = message.RequestType;
-			this.Command = message.OriginalMessageText;
+			this.Command = message.Command;
 		}
 
 		/// <summary>

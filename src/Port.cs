@@ -118,6 +118,7 @@ namespace Calbedor.Cydevio.PumpControl
                 comPort.Dispose();
             }
             comPort = null;
+            isSetUp = false;
         }
 
         #region Exception Handling
@@ -219,8 +220,8 @@ namespace Calbedor.Cydevio.PumpControl
                     try
                     {
                         // If construction throws, the error is logged and comPort stays null.
-                        // isSetUp is still set below, so later SetUp calls leave comPort null and
-                        // SendMessage does nothing.
+                        // The port then counts as not set up, so a later SetUp tries again;
+                        // until then SendMessage does nothing.
                         comPort = new ComPort(PortName);
                     }
                     catch (Exception e)
@@ -231,7 +232,7 @@ namespace Calbedor.Cydevio.PumpControl
 
                 }
                 SubscribeEvents();
-                isSetUp = true;
+                isSetUp = comPort != null;
             }
         }
 

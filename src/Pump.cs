@@ -235,10 +235,13 @@ namespace Calbedor.Cydevio.PumpControl
             // Per-channel queries are sent only for channels that already exist.
             QueryCommunicationInfo();
             // The channel count arrives asynchronously through the "xA" reply handled in
-            // ProcessSystemMessage, and this pause gives it time to arrive. If no reply has come
-            // by then, ChannelCount keeps its previous value (0 for a new pump) and no channels
-            // are built.
-            System.Threading.Thread.Sleep(500);
+            // ProcessSystemMessage, and this waits up to three seconds for it. If no reply has
+            // come by then, ChannelCount keeps its previous value (0 for a new pump) and no
+            // channels are built.
+            for (int waited = 0; ChannelCount == 0 && waited < 3000; waited += 50)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
 
             Channels.Clear();
 
@@ -461,8 +464,8 @@ namespace Calbedor.Cydevio.PumpControl
             }
          
             // A Windows serial port can be open in only one process, so it is released before the
-            // external tool runs.
-            Port.Dispose();
+            // external tool runs; Port.SetUp opens it again.
+            Port.Close();
 
             // If the run with the port number doesn't report success, the tool is run again with
             // no port argument; success on either run shows the same message.
@@ -535,7 +538,9 @@ namespace Calbedor.Cydevio.PumpControl
 
                 progressBar.Close();
                 process.StandardOutput.Close();
+                process.WaitForExit();
             }
+            process.Dispose();
 
             return successful;
         }

@@ -141,6 +141,7 @@ namespace Calbedor.Cydevio.PumpControl
                 }
                 GlobalSettingsScreen = null;
 
+                Parent.Stop -= ParentStop;
                 if (Pump != null)
                 {
                     Pump.Dispose();

@@ -30,6 +30,8 @@ namespace Calbedor.Cydevio.PumpControl
         private long timeRemaining;
         private long previousTime;
         private System.Timers.Timer timer;
+        // Held by a timer tick and by Stop and Pause, so they never change the counters at once.
+        private readonly object tickLock = new object();
         #endregion
 
         #region Events
@@ -118,8 +120,8 @@ namespace Calbedor.Cydevio.PumpControl
         #region Public Methods
         public void SegmentModified()
         {
-            // This throws if nothing has subscribed to SegmentChanged.
-            SegmentChanged();
+            if (SegmentChanged != null)
+                SegmentChanged();
         }
 
         /// <summary>
@@ -291,9 +293,7 @@ namespace Calbedor.Cydevio.PumpControl
                 Routines = rows.ToArray() 
             };
             success = config.Serialize(fileName);
-            // RoutineSaved is set to true even when Serialize fails; the return value is the only
-            // failure signal.
-            RoutineSaved = true;
+            RoutineSaved = success;
             return success;
         }
 
@@ -472,17 +472,20 @@ namespace Calbedor.Cydevio.PumpControl
         /// </summary>
         public void Pause()
         {
-            //Since we are actually pausing and not resuming, set the flag.
-            Resuming = true;
-
-            //Stop the timer.
-            timer.Stop();
-
-            //Send the command to pause pumping.
-            foreach (Pump pump in Pumps)
+            lock (tickLock)
             {
-                // Only the pumps are paused here; RunState is left to the caller.
-                pump.Pause();
+                //Since we are actually pausing and not resuming, set the flag.
+                Resuming = true;
+
+                //Stop the timer.
+                timer.Stop();
+
+                //Send the command to pause pumping.
+                foreach (Pump pump in Pumps)
+                {
+                    // Only the pumps are paused here; RunState is left to the caller.
+                    pump.Pause();
+                }
             }
         }
 
@@ -491,33 +494,36 @@ namespace Calbedor.Cydevio.PumpControl
         /// </summary>
         public void Stop()
         {
-            //Set the time to zero before the actual stop - otherwise we
-            //may get another stop command from the counter.
-            timeRemaining = 0;
-
-            //Stop the timer.
-            timer.Stop();
-
-            //Reset our pause flag.
-            Resuming = false;
-
-            //Set the elapsed time to zero.
-            elapsedTime = 0;
-
-            //Tell anyone who is watching to update.
-            if (TimeElapsedChanged != null)
-                TimeElapsedChanged(elapsedTime);
-
-            UpdateCountdown();
-
-            //Stop all the channels in use.
-            foreach (ChannelRoutine row in Routines)
+            lock (tickLock)
             {
-                if (!row.IsPump)
+                //Set the time to zero before the actual stop - otherwise we
+                //may get another stop command from the counter.
+                timeRemaining = 0;
+
+                //Stop the timer.
+                timer.Stop();
+
+                //Reset our pause flag.
+                Resuming = false;
+
+                //Set the elapsed time to zero.
+                elapsedTime = 0;
+
+                //Tell anyone who is watching to update.
+                if (TimeElapsedChanged != null)
+                    TimeElapsedChanged(elapsedTime);
+
+                UpdateCountdown();
+
+                //Stop all the channels in use.
+                foreach (ChannelRoutine row in Routines)
                 {
-                    // StopChannel raises RoutineEnded once for each channel, not once for the
-                    // routine.
-                    StopChannel(row.Channel);
+                    if (!row.IsPump)
+                    {
+                        // StopChannel raises RoutineEnded once for each channel, not once for the
+                        // routine.
+                        StopChannel(row.Channel);
+                    }
                 }
             }
         }
@@ -585,43 +591,57 @@ namespace Calbedor.Cydevio.PumpControl
         /// </summary>
         private void TimerElapsed(object sender, ElapsedEventArgs e)
         {
-            long currentTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-            long previousElapsedTime = elapsedTime;
-
-            // Time is taken from the wall clock rather than by counting 50 ms ticks, so late timer
-            // callbacks do not slow the clock. A change to the system clock shifts it.
-            elapsedTime += (currentTime - previousTime);
-            timeRemaining -= (currentTime - previousTime);
-
-            previousTime = currentTime;
-
-            //Update the elapsed time event.
-            if (TimeElapsedChanged != null)
-                TimeElapsedChanged(elapsedTime);
-            UpdateCountdown();
-
-            //If the time has run out.
-            if (timeRemaining <= 0)
+            // A tick that overlaps another tick, Stop or Pause is skipped; the next one catches up
+            // from the wall clock. One that runs after Stop or Pause finds the timer stopped.
+            if (!System.Threading.Monitor.TryEnter(tickLock))
+                return;
+            try
             {
-                //If the timers have run out of time but nothings been stopped/completed, stop it.
-                timeRemaining = 0;
-                //All the channels must have stopped (through routine end conditions).
-                if (HaveAllChannelsStopped())
+                if (!timer.Enabled)
+                    return;
+
+                long currentTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                long previousElapsedTime = elapsedTime;
+
+                // Time is taken from the wall clock rather than by counting 50 ms ticks, so late timer
+                // callbacks do not slow the clock. A change to the system clock shifts it.
+                elapsedTime += (currentTime - previousTime);
+                timeRemaining -= (currentTime - previousTime);
+
+                previousTime = currentTime;
+
+                //Update the elapsed time event.
+                if (TimeElapsedChanged != null)
+                    TimeElapsedChanged(elapsedTime);
+                UpdateCountdown();
+
+                //If the time has run out.
+                if (timeRemaining <= 0)
                 {
-                    Stop();
+                    //If the timers have run out of time but nothings been stopped/completed, stop it.
+                    timeRemaining = 0;
+                    //All the channels must have stopped (through routine end conditions).
+                    if (HaveAllChannelsStopped())
+                    {
+                        Stop();
+                    }
+                }
+                else if (RunState == RunState.Running)
+                {
+                    //Start / Stop segments that are in their time range (if required)
+                    StartSegmentsInRange(false);
+                    //Change the flow rates of any variable segments.
+                    if ((elapsedTime / 1000) > (previousElapsedTime / 1000))
+                    {
+                        ChangeVariableSegmentsFlowRates();
+                    }
+                    //Stop any channels that may have finished. 
+                    StopVariableSegments();
                 }
             }
-            else if (RunState == RunState.Running)
+            finally
             {
-                //Start / Stop segments that are in their time range (if required)
-                StartSegmentsInRange(false);
-                //Change the flow rates of any variable segments.
-                if ((elapsedTime / 1000) > (previousElapsedTime / 1000))
-                {
-                    ChangeVariableSegmentsFlowRates();
-                }
-                //Stop any channels that may have finished. 
-                StopVariableSegments();
+                System.Threading.Monitor.Exit(tickLock);
             }
         }
 

@@ -64,7 +64,7 @@ namespace Calbedor.Cydevio.PumpControl
             }
             set
             {
-                OnPropertyChanged("ScrollLength");
+                OnPropertyChanged("ScrollInterval");
             }
         }
 
@@ -404,14 +404,16 @@ namespace Calbedor.Cydevio.PumpControl
         {
             // create heading for current view
             string[] colHeadings = new string[10];
-            int columnStart = ViewStart;
+            // ViewStart is in seconds; it is shown in the displayed unit, as the column step is.
+            int viewStart = ViewStart / (SecondsPerColumn / ZoomHeadings[this.zoomLevelIndex]);
+            int columnStart = viewStart;
             int columnEnd;
 
             for (int i = 0; i < 10; i++)
             {
                 // ZoomHeadings gives the column step in the displayed unit. At index 2 with
                 // ViewStart 0 this yields "0-10", "10-20" and so on.
-                columnEnd = ((i + 1) * ZoomHeadings[this.zoomLevelIndex]) + ViewStart ;
+                columnEnd = ((i + 1) * ZoomHeadings[this.zoomLevelIndex]) + viewStart ;
                 
                 colHeadings[i] = columnStart.ToString() + "-" + columnEnd.ToString();
                 columnStart = columnEnd;

@@ -335,6 +335,8 @@ def main():
     parser.add_argument("link", help="path of the symlink to create for the pty slave")
     parser.add_argument("--channels", type=int, default=4, choices=range(1, 5), metavar="N",
                         help="channel count, 1..4 (default 4)")
+    parser.add_argument("--reply-delay", type=float, default=0, metavar="SECONDS",
+                        help="time the pump takes to answer each command (default 0)")
     args = parser.parse_args()
 
     master, slave = os.openpty()
@@ -370,6 +372,7 @@ def main():
                 line, inbuf = inbuf.split(b"\r", 1)
                 line = line.decode("latin-1").lstrip("\n")
                 if line.strip():
+                    time.sleep(args.reply_delay)
                     mark = len(pump.out)  # events raised by the command go after its reply
                     pump.out.insert(mark, pump.handle(line, now))
         pump.tick(now, now - last)

@@ -34,6 +34,8 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				control.CalibrationError += (number, e) => error = e;
 				bool sawCalibrating = false;
 				channel.CalibrationManager.Status += (sender, e) => sawCalibrating |= e.Data.StartsWith("^U1|D|");
+				// The stand-in counts whole seconds since it started.
+				System.Threading.Thread.Sleep(1000);
 				channel.SendMessage(new Message(channel.Number, "xX"));
 				Assert.True(PumpStandIn.WaitFor(() => channel.TimeSinceLastCalibration != "000:00:00"));
 

@@ -18,6 +18,20 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				Assert.Equal("SN0001", pump.SerialNumber);
 				Assert.Equal("English", pump.Language);
 				Assert.Equal(8, pump.Channels[2].RollerCount);
+
+				pump.SendMessage(new Message("Turn5", 0, "xS"));
+				pump.GetSerialNumber();
+				Assert.True(PumpStandIn.WaitFor(() => pump.SerialNumber == "Turn5"));
+			}
+		}
+
+		[Fact]
+		public void APumpThatAnswersSlowlyStillGetsItsChannels()
+		{
+			using (PumpStandIn standIn = new PumpStandIn(2, "--reply-delay 0.2"))
+			using (Pump pump = new Pump("Pump 1", new Port(standIn.PortName, 1)))
+			{
+				Assert.Equal(2, pump.Channels.Count);
 			}
 		}
 

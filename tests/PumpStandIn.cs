@@ -16,10 +16,10 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 	{
 		private readonly Process process;
 
-		public PumpStandIn(int channels = 4)
+		public PumpStandIn(int channels = 4, string options = "")
 		{
 			PortName = Path.Combine(Path.GetTempPath(), "pump-test-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-			process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(RepositoryRoot, "stubs", "pump.py") + "\" " + PortName + " --channels " + channels)
+			process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(RepositoryRoot, "stubs", "pump.py") + "\" " + PortName + " --channels " + channels + " " + options)
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true

@@ -100,6 +100,24 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 			}
 		}
 
+		[Fact]
+		public void PumpValuesReadTheSameUnderADecimalComma()
+		{
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Enumerators.FlowRateUnits rateUnits;
+				Enumerators.VolumeUnits volumeUnits;
+				Assert.Equal(0.125, Comm.Protocol.ConvertExponentToFlowRate("1250E-1", out rateUnits));
+				Assert.Equal(0.125, Comm.Protocol.ConvertExponentToVolume("1250E-1", out volumeUnits));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
 		[Theory]
 		[InlineData("^X1", true)]
 		[InlineData("^U1|C|0|0|0", true)]

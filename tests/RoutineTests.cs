@@ -138,6 +138,8 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 			Assert.Equal("Minutes", viewModel.SelectedUnits);
 			Assert.Equal(1, viewModel.SelectedInterval);
 			Assert.Equal(60, viewModel.SecondsPerColumn);
+			viewModel.Scroll(600);
+			Assert.Equal("10-11", viewModel.ColumnHeadings[0]);
 
 			viewModel.SelectedUnits = "Hours";
 			Assert.Equal(new[] { 1, 2, 4, 8, 12, 24 }, viewModel.Intervals);

@@ -183,7 +183,7 @@ namespace Calbedor.Cydevio.PumpControl.Comm
         private void ReturnData(string data)
         {
             data = (data ?? "").Trim();
-            string[] lines = data.Split(@"\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = data.Split(new[] { @"\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             try
             {
@@ -196,11 +196,14 @@ namespace Calbedor.Cydevio.PumpControl.Comm
                     // the rest of the chunk is discarded.
                     if (!line.Contains("^"))
                     {
-                        if (outgoing.Count < 1)
+                        lock (outgoing)
                         {
-                            return;
+                            if (outgoing.Count < 1)
+                            {
+                                return;
+                            }
+                            outgoingMessage = outgoing.Dequeue();
                         }
-                        outgoingMessage = outgoing.Dequeue();
                         if (outgoingMessage == null)
                         {
                             return;
@@ -378,15 +381,17 @@ namespace Calbedor.Cydevio.PumpControl.Comm
             try
             {
                 // Locking keeps the queue order the same as the write order, which reply matching
-                // depends on.
-                lock (port)
+                // depends on. Only text that was written waits for a reply.
+                lock (outgoing)
                 {
-                    outgoing.Enqueue(text);
                     port.WriteLine(text);
+                    outgoing.Enqueue(text);
                 }
             }
-            catch (System.IO.IOException)
+            catch (System.IO.IOException ex)
             {
+                if (ChannelError != null)
+                    ChannelError(this, new ComPortErrorEventArgs(this.portName, ex));
             }
         }
     }

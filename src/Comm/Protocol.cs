@@ -223,8 +223,8 @@ namespace Calbedor.Cydevio.PumpControl.Comm
         {
             // Inserting a dot after the first digit turns a mantissa-and-exponent reply into a
             // number that double.Parse reads, for example "1250e+1" into "1.250e+1". The parse
-            // uses the current culture, so the dot depends on the locale.
-            double rate = double.Parse(value.Insert(1, "."));
+            // uses the invariant culture, so the dot is read as the decimal point in any locale.
+            double rate = double.Parse(value.Insert(1, "."), System.Globalization.CultureInfo.InvariantCulture);
             // Values below 0.01 ml/min are shown in ul/min and values of 1000 or more in L/min.
             // Zero stays in ml/min.
             if (rate < 0.01 && rate != 0)
@@ -251,7 +251,7 @@ namespace Calbedor.Cydevio.PumpControl.Comm
         {
             // The same parsing and unit choice as for flow rate: below 0.01 ml becomes ul, 1000 ml
             // or more becomes L.
-            double volume = double.Parse(value.Insert(1, "."));
+            double volume = double.Parse(value.Insert(1, "."), System.Globalization.CultureInfo.InvariantCulture);
             if (volume < 0.01 && volume != 0)
             {
                 volume *= 1000;

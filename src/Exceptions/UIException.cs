@@ -14,6 +14,7 @@ namespace Calbedor.Cydevio.PumpControl.Exceptions
 		/// </summary>
 		/// <param name="message">The message.</param>
 		public UIException(string message)
+			: base((message ?? "").Trim())
 		{
 			// A null message becomes an empty string, and surrounding whitespace is always trimmed
 			// away.
