@@ -61,6 +61,26 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 			}
 		}
 
+		/// <summary>
+		/// A Home channel control listens to its channel's totals once however often it is
+		/// refreshed, and no more once its screen lets it go.
+		/// </summary>
+		[Fact]
+		public void AHomeChannelListensToItsTotalsOnceUntilReleased()
+		{
+			Channel channel = new Channel(1, new Pump("Pump 1"));
+			Func<Delegate> listeners = () => (Delegate)PumpStandIn.Field(channel.PumpingManager, "UpdateTotals");
+			using (ChannelHome home = new ChannelHome(channel))
+			{
+				home.RefreshControl();
+				home.RefreshControl();
+				Assert.Single(listeners().GetInvocationList());
+
+				home.UnsubscribeEvents();
+				Assert.Null(listeners());
+			}
+		}
+
 		[Fact]
 		public void SavingKeepsAValueStillBeingTyped()
 		{

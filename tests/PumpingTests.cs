@@ -118,6 +118,41 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 			}
 		}
 
+		/// <summary>
+		/// Values of a thousand and more are shown so that leaving their boxes reads them back and
+		/// sends them to the pump.
+		/// </summary>
+		[Fact]
+		public void LeavingTheBoxesKeepsValuesOfAThousandAndMore()
+		{
+			List<string> messages = new List<string>();
+			using (PumpStandIn standIn = new PumpStandIn(1))
+			using (PumpStandIn.DismissMessageBoxes(messages))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				ChannelPumping control = (ChannelPumping)form.Pumps[0].PumpingScreen.ChannelControls.Single();
+				Channel channel = control.Channel;
+				Assert.True(PumpStandIn.WaitFor(() => channel.RunTime == 60));
+				channel.FlowRateUnits = Enumerators.FlowRateUnits.ul_min;
+				channel.FlowRate = 1500;
+				channel.Volume = 2500;
+				channel.RunTime = 1000;
+				channel.PauseTime = 1200;
+				control.LoadFromManager(channel);
+
+				foreach (string box in new[] { "flowRateEntry", "volumeEntry", "runTimeEntry", "pauseTimeEntry" })
+				{
+					PumpStandIn.Call(control, box + "_Leave", null, EventArgs.Empty);
+				}
+
+				Assert.Empty(messages);
+				channel.RunTime = channel.PauseTime = 0;
+				channel.GetChannelConfigurationFromPump();
+				Assert.True(PumpStandIn.WaitFor(() => channel.RunTime == 1000 && channel.PauseTime == 1200));
+				form.Close();
+			}
+		}
+
 		[Theory]
 		[InlineData("^X1", true)]
 		[InlineData("^U1|C|0|0|0", true)]

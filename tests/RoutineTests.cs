@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -122,6 +123,105 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				ChannelRoutineSegment segment = Assert.Single(row.Segments);
 				Assert.Equal(Enumerators.OperatingMode.TimeMode, segment.Mode);
 				Assert.Equal(10, segment.EndTime);
+			}
+		}
+
+		private static ChannelRoutine EditorRow()
+		{
+			Pump pump = new Pump("Pump 1");
+			pump.Channels.Add(new Channel(1, pump));
+			RoutineManager.Instance.Pumps = new List<Pump> { pump };
+			return RoutineManager.Instance.CreateChannelRoutines()[1];
+		}
+
+		private static RoutineSegment ShowEditor(Form form, ChannelRoutine row, ChannelRoutineSegment segment)
+		{
+			RoutineSegment editor = new RoutineSegment(row, segment);
+			form.Controls.Add(editor);
+			form.Show();
+			Application.DoEvents();
+			return editor;
+		}
+
+		private static void Enter(RoutineSegment editor, string field, string text)
+		{
+			((Control)PumpStandIn.Field(editor, field)).Text = text;
+		}
+
+		/// <summary>
+		/// An edit that overlaps another segment leaves the edited segment in the routine; applied
+		/// unchanged, a segment of large values is taken as it is.
+		/// </summary>
+		[Fact]
+		public void TheEditorKeepsTheEditedSegmentUnlessTheEditFits()
+		{
+			ChannelRoutine row = EditorRow();
+			row.AddSegment(TimeSegment(row.Channel, 0, 10));
+			ChannelRoutineSegment stored = TimeSegment(row.Channel, 1000, 1500);
+			stored.Mode = Enumerators.OperatingMode.TimePauseMode;
+			stored.PauseTime = 1000;
+			stored.Cycles = 1000;
+			stored.StartingFlowRate = 1200;
+			row.AddSegment(stored);
+			List<string> messages = new List<string>();
+
+			using (PumpStandIn.DismissMessageBoxes(messages))
+			using (Form form = new Form())
+			{
+				RoutineSegment editor = ShowEditor(form, row, stored);
+				Enter(editor, "delayStartEntry", "5");
+				PumpStandIn.Call(editor, "ApplyClick", null, EventArgs.Empty);
+				Assert.Single(messages);
+				Assert.Contains(stored, row.Segments);
+
+				PumpStandIn.Call(ShowEditor(form, row, stored), "ApplyClick", null, EventArgs.Empty);
+				Assert.Single(messages);
+				ChannelRoutineSegment applied = row.Segments[1];
+				Assert.NotSame(stored, applied);
+				Assert.Equal(new[] { 1000.0, 1500, 1000, 1000, 1200 }, new[] { applied.StartTime, applied.RunTime, applied.PauseTime, applied.Cycles, applied.StartingFlowRate });
+			}
+		}
+
+		/// <summary>
+		/// Each entry that variable flow rate shows is checked before Apply reads it, and read in the
+		/// UI culture that checked it.
+		/// </summary>
+		[Fact]
+		public void TheEditorChecksEachShownEntryInTheUICulture()
+		{
+			ChannelRoutine row = EditorRow();
+			List<string> messages = new List<string>();
+			CultureInfo culture = CultureInfo.CurrentCulture, uiCulture = CultureInfo.CurrentUICulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+
+			try
+			{
+				using (PumpStandIn.DismissMessageBoxes(messages))
+				using (Form form = new Form())
+				{
+					RoutineSegment editor = ShowEditor(form, row, null);
+					((ComboBox)PumpStandIn.Field(editor, "operationMode")).SelectedIndex = 6;
+					Enter(editor, "startFlowRateEntry", "5");
+					foreach (string[] entries in new[] { new[] { "abc", "10.5", "0" }, new[] { "7.5", "0", "0" }, new[] { "7.5", "10.5", "x" }, new[] { "7.5", "10.5", "0" } })
+					{
+						Enter(editor, "endFlowRateEntry", entries[0]);
+						Enter(editor, "runTimeEntry", entries[1]);
+						Enter(editor, "delayStartEntry", entries[2]);
+						PumpStandIn.Call(editor, "ApplyClick", null, EventArgs.Empty);
+					}
+
+					Assert.Equal(3, messages.Count);
+					ChannelRoutineSegment segment = Assert.Single(row.Segments);
+					Assert.Equal(Enumerators.OperatingMode.VariableFlowRate, segment.Mode);
+					Assert.Equal(7.5, segment.EndingFlowRate);
+					Assert.Equal(10.5, segment.RunTime);
+				}
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				CultureInfo.CurrentUICulture = uiCulture;
 			}
 		}
 

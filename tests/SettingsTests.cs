@@ -69,5 +69,37 @@ namespace Calbedor.Cydevio.PumpControl.Tests
 				form.Close();
 			}
 		}
+
+		/// <summary>
+		/// A language that the Factory Service list does not name stays as the pump reported it,
+		/// and the other settings are saved.
+		/// </summary>
+		[Fact]
+		public void TheFactoryScreenSavesAPumpOfAnUnlistedLanguage()
+		{
+			using (PumpStandIn standIn = new PumpStandIn(1))
+			using (PumpStandIn.DismissMessageBoxes(new List<string>()))
+			using (MainForm form = new MainForm(new[] { standIn.PortName }))
+			{
+				PumpDisplay pumpDisplay = form.Pumps[0];
+				Pump pump = pumpDisplay.Pump;
+				PumpStandIn.Call(form, "FactoryServiceClick", null, EventArgs.Empty);
+				FactoryService factory = (FactoryService)((Control)PumpStandIn.Field(pumpDisplay.FactoryServiceScreen, "panel")).Controls[0];
+				pump.Language = "";
+				PumpStandIn.Call(factory, "SetUp");
+				Assert.True(PumpStandIn.WaitFor(() => pump.Language == "English"));
+				pump.Language = "7";
+				PumpStandIn.Call(factory, "LoadDisplay");
+				((TextBox)PumpStandIn.Field(factory, "serialNumberEntry")).Text = "SN21";
+
+				PumpStandIn.Call(factory, "SaveClick", null, EventArgs.Empty);
+
+				Assert.Equal("7", pump.Language);
+				pump.SerialNumber = "";
+				pump.QueryCommunicationInfo();
+				Assert.True(PumpStandIn.WaitFor(() => pump.SerialNumber == "SN21"));
+				form.Close();
+			}
+		}
 	}
 }

@@ -63,8 +63,9 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 
         private void LoadDisplay()
         {
-            // Each call adds another handler to UpdateTotals. RefreshControl and LoadFromManager
-            // both call this method, so repeated calls leave several subscriptions that all fire.
+            // RefreshControl and LoadFromManager both call this method, so the handler is removed
+            // before it is added and UpdateTotals keeps one subscription.
+            this.Channel.PumpingManager.UpdateTotals -= this.UpdateTotals;
             this.Channel.PumpingManager.UpdateTotals += this.UpdateTotals;
             this.UpdateTotals();
 
@@ -82,7 +83,8 @@ namespace Calbedor.Cydevio.PumpControl.Controls
         public override void LoadFromManager(Channel channel)
         {
             // Swaps in another channel and reloads it; the handler added for the previous
-            // channel's manager stays attached.
+            // channel's manager is removed first.
+            this.UnsubscribeEvents();
             this.Channel = channel;
             this.LoadDisplay();
         }
@@ -92,6 +94,14 @@ namespace Calbedor.Cydevio.PumpControl.Controls
             this.AddToolTips();
             this.SetControlTexts();
             this.LoadDisplay();
+        }
+
+        /// <summary>
+        /// Releases the control from its channel's totals when its screen is replaced.
+        /// </summary>
+        public override void UnsubscribeEvents()
+        {
+            this.Channel.PumpingManager.UpdateTotals -= this.UpdateTotals;
         }
 
         private void ResetClick(object sender, EventArgs e)

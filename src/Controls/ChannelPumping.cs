@@ -338,10 +338,10 @@ namespace Calbedor.Cydevio.PumpControl.Controls
         {
             toolTip.SetToolTip(this.operationMode, ResourceManager.GetString("OperationModeToolTip"));
             toolTip.SetToolTip(this.startChannel, string.Format(ResourceManager.GetString("StartStopToolTip"),
-                                                                ResourceManager.GetString("StartLowerCase"),
+                                                                ResourceManager.GetString(this.Channel.Started ? "StopLowerCase" : "StartLowerCase"),
                                                                 ResourceManager.GetString("ChannelPumping")));
             toolTip.SetToolTip(this.directionButton, string.Format(ResourceManager.GetString("ChangeDirection"),
-                                                                           ResourceManager.GetString("CounterclockwiseLowerCase")));
+                                                                           ResourceManager.GetString(this.Channel.Direction == Enumerators.Direction.Counterclockwise ? "CounterclockwiseLowerCase" : "ClockwiseLowerCase")));
             toolTip.SetToolTip(this.flowRateEntry, string.Format(ResourceManager.GetString("DataEntryToolTip"),
                                                                  ResourceManager.GetString("FlowRateLowerCase")));
             toolTip.SetToolTip(this.flowRateUnits, ResourceManager.GetString("FlowRateUnitsToolTip"));
@@ -531,14 +531,15 @@ namespace Calbedor.Cydevio.PumpControl.Controls
             this.SetOperationModeIndex(this.Channel.Mode);
 
             this.cyclesEntry.Text = this.Channel.Cycles.ToString();
-            this.flowRateEntry.Text = this.Channel.FlowRate.ToString("N3", CultureInfo.CurrentUICulture);
+            // "F" formats add no group separators, so the entries parse back as they are shown.
+            this.flowRateEntry.Text = this.Channel.FlowRate.ToString("F3", CultureInfo.CurrentUICulture);
             // The combo box indices follow the enum order (RPM, L/min, ml/min, μl/min).
             // LoadFlowRateUnits has to keep that order for this cast and the cast back in the
             // handler to agree.
             this.flowRateUnits.SelectedIndex = (int)this.Channel.FlowRateUnits;
-            this.pauseTimeEntry.Text = this.Channel.PauseTime.ToString("N1", CultureInfo.CurrentUICulture);
-            this.runTimeEntry.Text = this.Channel.RunTime.ToString("N1", CultureInfo.CurrentUICulture);
-            this.volumeEntry.Text = this.Channel.Volume.ToString("N3", CultureInfo.CurrentUICulture);
+            this.pauseTimeEntry.Text = this.Channel.PauseTime.ToString("F1", CultureInfo.CurrentUICulture);
+            this.runTimeEntry.Text = this.Channel.RunTime.ToString("F1", CultureInfo.CurrentUICulture);
+            this.volumeEntry.Text = this.Channel.Volume.ToString("F3", CultureInfo.CurrentUICulture);
             // The volume units are cast by index in the same way, in the order L, ml, μl, which
             // matches the volume conversion switch in UpdateControl.
             this.volumeUnits.SelectedIndex = (int)this.Channel.VolumeUnits;
@@ -1064,10 +1065,9 @@ namespace Calbedor.Cydevio.PumpControl.Controls
         private bool ValidateFlowRate()
         {
             double flowRate;
-            // Flow rate accepts a leading sign, so a negative value parses and can then be
-            // rejected in RPM. SetFlowRate re-parses without the sign, so a negative value passed
-            // here becomes 0 there.
-            bool success = double.TryParse(flowRateEntry.Text, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.CurrentUICulture, out flowRate);
+            // Parsed with the same styles as SetFlowRate's re-parse, so a negative value fails
+            // here in every unit instead of reaching the channel as 0.
+            bool success = double.TryParse(flowRateEntry.Text, NumberStyles.AllowDecimalPoint, CultureInfo.CurrentUICulture, out flowRate);
 
             if (!success)
             {

@@ -348,6 +348,10 @@ namespace Calbedor.Cydevio.PumpControl.Controls {
 					revolutionLayout.Controls.Remove(lblCount);
 					revolutionLayout.Controls.Remove(btnReset);
 					rollerLayout.Controls.Remove(channelRollers);
+					lblCycles.Dispose();
+					lblCount.Dispose();
+					btnReset.Dispose();
+					channelRollers.Dispose();
 				}
 			}
 			
@@ -392,6 +396,7 @@ namespace Calbedor.Cydevio.PumpControl.Controls {
 		
 		
 		private void DoFirmwareUpdate() {
+			openFileDialog.Dispose();
 			openFileDialog = new OpenFileDialog();
 			openFileDialog.Title = ResourceManager.GetString("OpenUpdateFile");
 			openFileDialog.Filter = "CALBEDOR Firmware Files (.idx)|*.idx|All Files (*.*)|*.*";
@@ -496,7 +501,9 @@ namespace Calbedor.Cydevio.PumpControl.Controls {
 			// The port is set up before any pump data is sent.
 			PumpDisplay.Pump.Port.SetUp();
 			
-			PumpDisplay.Pump.Language = (languageSelect.SelectedItem).ToString();
+			// A language the list does not name stays as the pump reported it.
+			if (languageSelect.SelectedItem != null)
+				PumpDisplay.Pump.Language = (languageSelect.SelectedItem).ToString();
 			PumpDisplay.Pump.FirmwareVersion = firmwareVersionValueLabel.Text;
 			PumpDisplay.Pump.SerialNumber = serialNumberEntry.Text;
 			

@@ -143,6 +143,7 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 		{
 			// A new dialog replaces the one built in InitializeComponent, so its "bin" default
 			// extension and "myupdate" file name are not used here.
+			openFileDialog.Dispose();
 			openFileDialog = new OpenFileDialog();
 			openFileDialog.Title = ResourceManager.GetString("OpenUpdateFile");
 			// The .idx filter comes first and FilterIndex is 1-based, so the firmware filter is

@@ -118,22 +118,22 @@ namespace Calbedor.Cydevio.PumpControl.Controls
                 //get new segment info from UI and create segment
                 ChannelRoutineSegment segment = new ChannelRoutineSegment(channelRoutine.Channel);
                 segment.Mode = GetOperationModeFromIndex(operationMode.SelectedIndex);
-                segment.StartTime = Convert.ToDouble(delayStartEntry.Text);
-                segment.RunTime = Convert.ToDouble(runTimeEntry.Text);
+                segment.StartTime = Convert.ToDouble(delayStartEntry.Text, CultureInfo.CurrentUICulture);
+                segment.RunTime = Convert.ToDouble(runTimeEntry.Text, CultureInfo.CurrentUICulture);
                 // Cycles is 1 unless a pause mode overrides it below.
                 segment.Cycles = 1;
                 segment.Direction = direction;
                 // The cast relies on the enum order matching the list order: RPM, L/min, ml/min,
                 // μl/min. With nothing selected, 2 means ml/min.
                 segment.FlowRateUnits = (Enumerators.FlowRateUnits)(startFlowRateUnits.SelectedIndex > -1 ? startFlowRateUnits.SelectedIndex : 2);
-                segment.PauseTime = Convert.ToDouble(pauseTimeEntry.Text);
-                segment.StartingFlowRate = Convert.ToDouble(startFlowRateEntry.Text);
-                segment.Volume = Convert.ToDouble(volumeEntry.Text);
+                segment.PauseTime = Convert.ToDouble(pauseTimeEntry.Text, CultureInfo.CurrentUICulture);
+                segment.StartingFlowRate = Convert.ToDouble(startFlowRateEntry.Text, CultureInfo.CurrentUICulture);
+                segment.Volume = Convert.ToDouble(volumeEntry.Text, CultureInfo.CurrentUICulture);
                 // Same order rule as flow units: L, ml, μl. The fallback 1 is ml.
                 segment.VolumeUnits = (Enumerators.VolumeUnits)(volumeUnits.SelectedIndex > -1 ? volumeUnits.SelectedIndex : 1);
-                segment.EndingFlowRate = Convert.ToDouble(endFlowRateEntry.Text);
+                segment.EndingFlowRate = Convert.ToDouble(endFlowRateEntry.Text, CultureInfo.CurrentUICulture);
                 // Volume-over-time reuses the run time entry as its target duration.
-                segment.VolumeOverTimeRunTime = Convert.ToDouble(runTimeEntry.Text);
+                segment.VolumeOverTimeRunTime = Convert.ToDouble(runTimeEntry.Text, CultureInfo.CurrentUICulture);
 
                 // Only the pause modes show the cycles field, so other modes keep the 1 set above.
                 if (segment.Mode == OperatingMode.TimePauseMode || segment.Mode == OperatingMode.VolumePauseMode)
@@ -154,9 +154,12 @@ namespace Calbedor.Cydevio.PumpControl.Controls
                     segment.SetFlowRateToVolumeOverTime();
                     segment.Manager.SendGetSegmentRunTimeMessage();
                 }
-                //add the new segment, if it overlaps the old one, show error
+                //add the new segment, if it overlaps another one, put the old one back and show error
                 if (!channelRoutine.AddSegment(segment))
+                {
+                    if (channelRoutineSegment != null) channelRoutine.Segments.Add(channelRoutineSegment);
                     MessageBox.Show(string.Format(ResourceManager.GetString("OverlappingSegments"), "\n"), ResourceManager.GetString("OverlappingSegmentsCaption"));
+                }
             }
         }
         #endregion
@@ -182,16 +185,16 @@ namespace Calbedor.Cydevio.PumpControl.Controls
                 // A segment holds a single flow unit, so both unit boxes show it.
                 endFlowRateUnits.SelectedIndex = (int)segment.FlowRateUnits;
 
-                // "N1" adds group separators, for example 3600 becomes "3,600.0" in an English
-                // culture.
-                runTimeEntry.Text = segment.RunTime.ToString("N1", CultureInfo.CurrentUICulture);
-                pauseTimeEntry.Text = segment.PauseTime.ToString("N1", CultureInfo.CurrentUICulture);
-                delayStartEntry.Text = segment.StartTime.ToString("N1", CultureInfo.CurrentUICulture);
+                // "F" formats add no group separators, for example 3600 becomes "3600.0", so the
+                // validation reads the stored values back.
+                runTimeEntry.Text = segment.RunTime.ToString("F1", CultureInfo.CurrentUICulture);
+                pauseTimeEntry.Text = segment.PauseTime.ToString("F1", CultureInfo.CurrentUICulture);
+                delayStartEntry.Text = segment.StartTime.ToString("F1", CultureInfo.CurrentUICulture);
 
-                startFlowRateEntry.Text = segment.StartingFlowRate.ToString("N3", CultureInfo.CurrentUICulture);
-                endFlowRateEntry.Text = segment.EndingFlowRate.ToString("N3", CultureInfo.CurrentUICulture);
-                volumeEntry.Text = segment.Volume.ToString("N3", CultureInfo.CurrentUICulture);
-                cyclesEntry.Text = segment.Cycles.ToString("N0", CultureInfo.CurrentUICulture);
+                startFlowRateEntry.Text = segment.StartingFlowRate.ToString("F3", CultureInfo.CurrentUICulture);
+                endFlowRateEntry.Text = segment.EndingFlowRate.ToString("F3", CultureInfo.CurrentUICulture);
+                volumeEntry.Text = segment.Volume.ToString("F3", CultureInfo.CurrentUICulture);
+                cyclesEntry.Text = segment.Cycles.ToString("F0", CultureInfo.CurrentUICulture);
             }
             else //blank segment populate defaults
             {
@@ -592,9 +595,13 @@ namespace Calbedor.Cydevio.PumpControl.Controls
             bool result = true;
             Enumerators.OperatingMode mode = GetOperationModeFromIndex(operationMode.SelectedIndex);
             if (mode != OperatingMode.VolumeOverTimeMode)
-                result &= ValidateFlowRate();
+                result &= ValidateFlowRate(startFlowRateEntry, "FlowRateUpperCase");
 
-            if (mode == OperatingMode.TimeMode || mode == OperatingMode.TimePauseMode || mode == OperatingMode.VolumeOverTimeMode)
+            // Variable flow rate shows the ending flow rate and the run time as well.
+            if (mode == OperatingMode.VariableFlowRate)
+                result &= ValidateFlowRate(endFlowRateEntry, "EndingFlowRate");
+
+            if (mode == OperatingMode.TimeMode || mode == OperatingMode.TimePauseMode || mode == OperatingMode.VolumeOverTimeMode || mode == OperatingMode.VariableFlowRate)
                 result &= ValidateRunTime();
 
             if (mode == OperatingMode.TimePauseMode || mode == OperatingMode.VolumePauseMode)
@@ -605,6 +612,14 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 
             if (mode == OperatingMode.VolumeMode || mode == OperatingMode.VolumePauseMode || mode == OperatingMode.VolumeOverTimeMode)
                 result &= ValidateVolume();
+
+            // Every mode starts at its delay start, so it must parse as well.
+            double start;
+            if (!double.TryParse(delayStartEntry.Text, NumberStyles.AllowDecimalPoint, CultureInfo.CurrentUICulture, out start))
+            {
+                HandleException(new UIValidationException(ResourceManager.GetString("DelayStartLabel"), "0"));
+                result = false;
+            }
 
             // Every mode except the two time modes, Disabled included, needs a volume unit and a
             // volume that parses. This check returns at once instead of joining the result.
@@ -622,19 +637,20 @@ namespace Calbedor.Cydevio.PumpControl.Controls
         }
 
         /// <summary>
-        /// checks if flow rate is valid number and in valid range (for rpm)
+        /// checks if a flow rate entry is valid number and in valid range (for rpm); both entries
+        /// share the units that the start units box shows
         /// </summary>
         /// <returns></returns>
-        private bool ValidateFlowRate()
+        private bool ValidateFlowRate(TextBox entry, string fieldName)
         {
             double val;
             // Unlike the other checks, a leading sign is accepted here. A negative value is only
             // rejected when the units are RPM.
-            bool result = double.TryParse(startFlowRateEntry.Text, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.CurrentUICulture, out val);
+            bool result = double.TryParse(entry.Text, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.CurrentUICulture, out val);
             //check if number is formatted right
             if (!result)
             {
-                HandleException(new UIValidationException(ResourceManager.GetString("FlowRateUpperCase"), "0"));
+                HandleException(new UIValidationException(ResourceManager.GetString(fieldName), "0"));
                 return false;
             }
 
@@ -643,13 +659,13 @@ namespace Calbedor.Cydevio.PumpControl.Controls
             {
                 if (val > 100)
                 {
-                    HandleException(new UIValidationException(ResourceManager.GetString("FlowRateUpperCase"), (100.0).ToString("N1", CultureInfo.CurrentUICulture)));
+                    HandleException(new UIValidationException(ResourceManager.GetString(fieldName), (100.0).ToString("N1", CultureInfo.CurrentUICulture)));
                     return false;
                 }
 
                 if (val < 0)
                 {
-                    HandleException(new UIValidationException(ResourceManager.GetString("FlowRateUpperCase"), (0.0).ToString("N1", CultureInfo.CurrentUICulture)));
+                    HandleException(new UIValidationException(ResourceManager.GetString(fieldName), (0.0).ToString("N1", CultureInfo.CurrentUICulture)));
                     return false;
                 }
 

@@ -37,9 +37,10 @@ namespace Calbedor.Cydevio.PumpControl.Controls
 
             this.viewModel = viewModel;
 
-            // The row subscribes to a singleton and never unsubscribes, so the manager keeps every
-            // row alive and keeps updating it.
-            RoutineManager.Instance.TimeElapsedChanged += this.TimeElapsedChanged;
+            // The row listens to the singleton only while it is shown, so the rows that a redraw
+            // discards are released and no longer updated.
+            Loaded += delegate { RoutineManager.Instance.TimeElapsedChanged += this.TimeElapsedChanged; };
+            Unloaded += delegate { RoutineManager.Instance.TimeElapsedChanged -= this.TimeElapsedChanged; };
 
             // create the pump label
             TextBlock labelTextBlock = new TextBlock();
@@ -146,8 +147,9 @@ namespace Calbedor.Cydevio.PumpControl.Controls
             }
             else
             {
-                // we are not in the application thread
-                SegmentViewGrid.Dispatcher.Invoke(DispatcherPriority.Normal, new TimeChanger(this.TimeChanged));
+                // we are not in the application thread; the call is queued, so the routine timer
+                // never waits for the UI thread, which may be waiting for the timer in Stop or Pause
+                SegmentViewGrid.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new TimeChanger(this.TimeChanged));
             }
         }
 
