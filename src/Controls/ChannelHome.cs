@@ -65,7 +65,7 @@ namespace Calbedor.Cydevio.PumpControl.Controls
         {
             // RefreshControl and LoadFromManager both call this method, so the handler is removed
             // before it is added and UpdateTotals keeps one subscription.
-            this.Channel.PumpingManager.UpdateTotals -= this.UpdateTotals;
+            this.UnsubscribeEvents();
             this.Channel.PumpingManager.UpdateTotals += this.UpdateTotals;
             this.UpdateTotals();
 
